@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace NDependActivities
+{
+    public class NDependReportContainer
+    {
+        public NDependReportInfo ReportInfo;
+        public List<NDependCriticalRuleInfo> CriticalRules;
+    }
+}

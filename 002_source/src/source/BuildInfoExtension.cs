@@ -1,0 +1,48 @@
+using System;
+using Extensibility;
+using Microsoft.VisualStudio.TeamFoundation.Build;
+using Microsoft.TeamFoundation.Build.Controls;
+
+namespace NDependBuildInfoAddin
+{
+    public class BuildInfoExtension : IDTExtensibility2
+    {
+        private EnvDTE80.DTE2 _applicationObject;
+        private NDependSummaryFactory _ndependSummaryFactory;
+
+        public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
+        {
+            _applicationObject = (EnvDTE80.DTE2)application;
+        }
+
+        public void OnDisconnection(ext_DisconnectMode disconnectMode, ref Array custom)
+        {
+        }
+
+        public void OnAddInsUpdate(ref Array custom)
+        {
+        }
+
+        public void OnStartupComplete(ref Array custom)
+        {
+            var customBuildSheet = (IVsTeamFoundationBuild)((EnvDTE._DTE)_applicationObject.DTE).GetObject("Microsoft.VisualStudio.TeamFoundation.Build.VsTeamFoundationBuild");
+            // Just a "paranoid" null check...
+            if (customBuildSheet != null)
+            {
+                _ndependSummaryFactory = new NDependSummaryFactory();
+                customBuildSheet.DetailsManager.RegisterSummaryViewFactory(_ndependSummaryFactory);
+            }
+        }
+
+        public void OnBeginShutdown(ref Array custom)
+        {
+            var customBuildSheet = (IVsTeamFoundationBuild)((EnvDTE._DTE)_applicationObject.DTE).GetObject("Microsoft.VisualStudio.TeamFoundation.Build.VsTeamFoundationBuild");
+            // Just a "paranoid" null check...
+            if (_ndependSummaryFactory != null && customBuildSheet != null)
+            {
+                customBuildSheet.DetailsManager.UnregisterSummaryViewFactory(_ndependSummaryFactory);
+            }
+        }
+
+    }
+}
