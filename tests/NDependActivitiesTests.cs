@@ -64,7 +64,7 @@ namespace NDepend.Tests
 
             Assert.Equal(new[] { "NDepend rules successfully passed.", "Skipped logging NDepend data into Tfs" },
                 Fields(build, "BuildMessage", "Message").Skip(2));
-            Assert.DoesNotContain(build.Nodes, node => node.Type.StartsWith("NDepend") || node.Type != "BuildMessage");
+            Assert.All(build.Nodes, node => Assert.Equal("BuildMessage", node.Type));
         }
 
         [Fact]
@@ -73,9 +73,9 @@ namespace NDepend.Tests
             string work;
             BuildDetail build = RunBuild(Path.GetTempPath(), "/no/NDepend.Console", true, out work);
 
-            Assert.Equal("NDepend project file " + Path.Combine(Path.GetTempPath(), "Demo.ndproj") + " not found.",
-                Assert.Single(build.Nodes).Fields["Message"]);
-            Assert.Equal("BuildError", Assert.Single(build.Nodes).Type);
+            IBuildInformationNode node = Assert.Single(build.Nodes);
+            Assert.Equal("BuildError", node.Type);
+            Assert.Equal("NDepend project file " + Path.Combine(Path.GetTempPath(), "Demo.ndproj") + " not found.", node.Fields["Message"]);
         }
 
         [Fact]
