@@ -25,7 +25,7 @@ namespace NDependBuildInfoAddin
 
         public void OnStartupComplete(ref Array custom)
         {
-            var customBuildSheet = (IVsTeamFoundationBuild)((EnvDTE._DTE)_applicationObject.DTE).GetObject("Microsoft.VisualStudio.TeamFoundation.Build.VsTeamFoundationBuild");
+            var customBuildSheet = (IVsTeamFoundationBuild)_applicationObject.DTE.GetObject("Microsoft.VisualStudio.TeamFoundation.Build.VsTeamFoundationBuild");
             // Just a "paranoid" null check...
             if (customBuildSheet != null)
             {
@@ -36,7 +36,7 @@ namespace NDependBuildInfoAddin
 
         public void OnBeginShutdown(ref Array custom)
         {
-            var customBuildSheet = (IVsTeamFoundationBuild)((EnvDTE._DTE)_applicationObject.DTE).GetObject("Microsoft.VisualStudio.TeamFoundation.Build.VsTeamFoundationBuild");
+            var customBuildSheet = (IVsTeamFoundationBuild)_applicationObject.DTE.GetObject("Microsoft.VisualStudio.TeamFoundation.Build.VsTeamFoundationBuild");
             // Just a "paranoid" null check...
             if (_ndependSummaryFactory != null && customBuildSheet != null)
             {
