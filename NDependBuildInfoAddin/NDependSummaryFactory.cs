@@ -80,16 +80,16 @@ namespace NDependBuildInfoAddin
 
                 if (NbCqlQueries>0)
                 {
-                    double rSuccess = 100d * (NbCqlQueriesWarnings - NbCriticalRules) / NbCqlQueries;
+                    double rWarning = 100d * (NbCqlQueriesWarnings - NbCriticalRules) / NbCqlQueries;
                     double rError = 100d * NbCqlQueriesErrors / NbCqlQueries;
                     double rCritical = 100d * NbCriticalRules / NbCqlQueries;
-                    double rOther = 100d - rSuccess - rError - rCritical;
+                    double rSuccess = 100d - rWarning - rError - rCritical;
 
                     paragraph.Inlines.Add(new Run(string.Format("CQL Rules: Successful {0} + Warnings {1} (including {2} Criticals) + Errors {3} = Total {4}", NbCqlQueries - NbCqlQueriesWarnings - NbCqlQueriesErrors, NbCqlQueriesWarnings, NbCriticalRules, NbCqlQueriesErrors, NbCqlQueries)));
                 
                     paragraph.Inlines.Add(new LineBreak());
-                    paragraph.Inlines.Add(new Rectangle() { Width = rOther * 3, SnapsToDevicePixels = true, Height = 12, Stroke = Brushes.Black, StrokeThickness = 1, Fill = Brushes.Green });
-                    paragraph.Inlines.Add(new Rectangle() { Width = rSuccess * 3, SnapsToDevicePixels = true, Height = 12, Stroke = Brushes.Black, StrokeThickness = 1, Fill = Brushes.Yellow });
+                    paragraph.Inlines.Add(new Rectangle() { Width = rSuccess * 3, SnapsToDevicePixels = true, Height = 12, Stroke = Brushes.Black, StrokeThickness = 1, Fill = Brushes.Green });
+                    paragraph.Inlines.Add(new Rectangle() { Width = rWarning * 3, SnapsToDevicePixels = true, Height = 12, Stroke = Brushes.Black, StrokeThickness = 1, Fill = Brushes.Yellow });
                     paragraph.Inlines.Add(new Rectangle() { Width = rError * 3, SnapsToDevicePixels = true, Height = 12, Stroke = Brushes.Black, StrokeThickness = 1, Fill = Brushes.Orange });
                     paragraph.Inlines.Add(new Rectangle() { Width = rCritical * 3, SnapsToDevicePixels = true, Height = 12, Stroke = Brushes.Black, StrokeThickness = 1, Fill = Brushes.Red  });
                     
