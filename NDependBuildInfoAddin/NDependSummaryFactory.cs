@@ -104,10 +104,8 @@ namespace NDependBuildInfoAddin
                     paragraph.Inlines.Add(new Run("Comments coverage (percentage): "));
                     paragraph.Inlines.Add(new LineBreak());
 
-                    Rectangle rec1 = new Rectangle() { Width = Convert.ToDouble(PercentageComment) * 3, SnapsToDevicePixels = true, Height = 12, Stroke = Brushes.Black, StrokeThickness = 1, Fill =Brushes.Green };
-                    Rectangle rec2 = new Rectangle() { Width = 300-3*Convert.ToDouble(PercentageComment), SnapsToDevicePixels = true, Height = 12, Stroke = Brushes.Black, StrokeThickness = 1, Fill = Brushes.Red };
-                    paragraph.Inlines.Add(rec1);
-                    paragraph.Inlines.Add(rec2);
+                    paragraph.Inlines.Add(new Rectangle() { Width = Convert.ToDouble(PercentageComment) * 3, SnapsToDevicePixels = true, Height = 12, Stroke = Brushes.Black, StrokeThickness = 1, Fill =Brushes.Green });
+                    paragraph.Inlines.Add(new Rectangle() { Width = 300-3*Convert.ToDouble(PercentageComment), SnapsToDevicePixels = true, Height = 12, Stroke = Brushes.Black, StrokeThickness = 1, Fill = Brushes.Red });
 
                     paragraph.Inlines.Add(new LineBreak());
                     paragraph.Inlines.Add(new LineBreak());
