@@ -25,22 +25,22 @@ namespace NDependBuildInfoAddin
 
         public void OnStartupComplete(ref Array custom)
         {
-            var customBuildSheet = (IVsTeamFoundationBuild)_applicationObject.DTE.GetObject("Microsoft.VisualStudio.TeamFoundation.Build.VsTeamFoundationBuild");
+            var teamFoundationBuild = (IVsTeamFoundationBuild)_applicationObject.DTE.GetObject("Microsoft.VisualStudio.TeamFoundation.Build.VsTeamFoundationBuild");
             // Just a "paranoid" null check...
-            if (customBuildSheet != null)
+            if (teamFoundationBuild != null)
             {
                 _ndependSummaryFactory = new NDependSummaryFactory();
-                customBuildSheet.DetailsManager.RegisterSummaryViewFactory(_ndependSummaryFactory);
+                teamFoundationBuild.DetailsManager.RegisterSummaryViewFactory(_ndependSummaryFactory);
             }
         }
 
         public void OnBeginShutdown(ref Array custom)
         {
-            var customBuildSheet = (IVsTeamFoundationBuild)_applicationObject.DTE.GetObject("Microsoft.VisualStudio.TeamFoundation.Build.VsTeamFoundationBuild");
+            var teamFoundationBuild = (IVsTeamFoundationBuild)_applicationObject.DTE.GetObject("Microsoft.VisualStudio.TeamFoundation.Build.VsTeamFoundationBuild");
             // Just a "paranoid" null check...
-            if (_ndependSummaryFactory != null && customBuildSheet != null)
+            if (_ndependSummaryFactory != null && teamFoundationBuild != null)
             {
-                customBuildSheet.DetailsManager.UnregisterSummaryViewFactory(_ndependSummaryFactory);
+                teamFoundationBuild.DetailsManager.UnregisterSummaryViewFactory(_ndependSummaryFactory);
             }
         }
 
